@@ -1,5 +1,5 @@
-using AlbeRo.Viper.DriverInterface;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface;
+using DataIO.Viper.DriverInterface.Driver;
 
 namespace AlgoFoundation
 {

@@ -1,0 +1,27 @@
+using DataIO.Viper.DriverInterface.Driver;
+using DataIO.Viper.Fpga;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Console")]
+    public class FpgaDesignTests
+    {
+        [Fact]
+        public void InitDutBringsUpTheI2CEngineOnceWithTheHostsControl()
+        {
+            var host = new TestHost();
+
+            Assert.Null(host.ConstructHardwareControl(new RegisterBank()));
+            Assert.Equal(500u, host.Reg(1));
+            Assert.Equal(8000000u, host.Reg(9));
+
+            var otherRegisters = new RegisterBank();
+            host.InitDut(otherRegisters, new HardwareControl(), new Dut { Id = 2 }, new DutData());
+            host.Api.ClockSpeed = AlgoI2CPhy.I2CClock.Khz400;
+            Assert.Equal(125u, host.Reg(1));
+            Assert.Equal(0u, otherRegisters.GetRegister(1).Read());
+            Assert.Equal(2, host.DutId);
+        }
+    }
+}
