@@ -121,7 +121,7 @@ namespace AlgoI2CPhy
             _i2CCoreStatusReg15 = dutHardware.GetRegister(15);
             _i2CManualDirReg16 = dutHardware.GetRegister(16);
             _i2CManualDataReg17 = dutHardware.GetRegister(17);
-            _i2CcrcLoadValueReg18 = dutHardware.GetRegister(22);
+            _i2CcrcLoadValueReg18 = dutHardware.GetRegister(18);
             _i2CWriteDataFifoReg19 = dutHardware.GetRegister(19);
             _i2CReadDataFifoReg20 = dutHardware.GetRegister(20);
             _i2CFifoStatusReg21 = dutHardware.GetRegister(21);
