@@ -7,6 +7,18 @@ namespace Tests
     {
         private readonly TestHost _host = new TestHost();
 
+        private bool[] AddressPins() => new[] { _host.Api.ReadPin("EX9"), _host.Api.ReadPin("EX10"), _host.Api.ReadPin("EX11") };
+
+        [Fact]
+        public void AddressBitsDriveA0ToA2OnEx9ToEx11()
+        {
+            _host.Api.SetAddressLines(0x1);
+            Assert.Equal(new[] { true, false, false }, AddressPins());
+
+            _host.Api.SetAddressLines(0x6);
+            Assert.Equal(new[] { false, true, true }, AddressPins());
+        }
+
         [Fact]
         public void CrcSeedGoesToItsRegisterAndTheModeToControlBits13To15()
         {

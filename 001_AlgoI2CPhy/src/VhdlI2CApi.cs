@@ -275,10 +275,10 @@ namespace AlgoI2CPhy
         {
             bool value;
             IPinResource pin;
-            // Address bits 0, 1 and 2 drive EX11, EX10 and EX9 in that order. A pin missing from
-            // the resources is skipped silently.
+            // Address bits 0, 1 and 2 drive EX9 (A0), EX10 (A1) and EX11 (A2) in that order. A pin
+            // missing from the resources is skipped silently.
             value = (slaveAddress & 0x1) == 0x1;
-            pin = _control.PinResources.Find(x => x.PinName == "EX11");
+            pin = _control.PinResources.Find(x => x.PinName == "EX9");
             pin?.SetPin(_dut, _control, value);
 
             value = (slaveAddress & 0x2) == 0x2;
@@ -286,7 +286,7 @@ namespace AlgoI2CPhy
             pin?.SetPin(_dut, _control, value);
 
             value = (slaveAddress & 0x4) == 0x4;
-            pin = _control.PinResources.Find(x => x.PinName == "EX9");
+            pin = _control.PinResources.Find(x => x.PinName == "EX11");
             pin?.SetPin(_dut, _control, value);
         }
 
