@@ -38,6 +38,7 @@ namespace DataIO.Viper.DriverInterface.Driver
         string PinName { get; }
         void SetPin(IDut dut, IHardwareControl control, bool value);
         bool ReadPin(IDut dut, IHardwareControl control);
+        bool ContinuityTest(IDut dut, IHardwareControl control);
     }
 
     public interface IHardwareControl
@@ -72,26 +73,33 @@ namespace DataIO.Viper.DriverInterface.Driver
     }
 
     /// <summary>
-    /// A pin keeps the level it was last set to.
+    /// A pin keeps the level it was last set to; its continuity is its connected state.
     /// </summary>
     public class PinResource : IPinResource
     {
+        private bool _level;
+
         public PinResource(string pinName)
         {
             PinName = pinName;
         }
 
         public string PinName { get; }
-        public bool Level { get; private set; }
+        public bool Connected { get; set; } = true;
 
         public void SetPin(IDut dut, IHardwareControl control, bool value)
         {
-            Level = value;
+            _level = value;
         }
 
         public bool ReadPin(IDut dut, IHardwareControl control)
         {
-            return Level;
+            return _level;
+        }
+
+        public bool ContinuityTest(IDut dut, IHardwareControl control)
+        {
+            return Connected;
         }
     }
 

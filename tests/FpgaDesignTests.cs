@@ -23,5 +23,35 @@ namespace Tests
             Assert.Equal(0u, otherRegisters.GetRegister(1).Read());
             Assert.Equal(2, host.DutId);
         }
+
+        private static TestHost WithEx5Open(TestHost host)
+        {
+            ((PinResource)host.Pin("EX5")).Connected = false;
+            return host;
+        }
+
+        [Fact]
+        public void ContinuityPassesOnlyWhenEveryChosenPinIsConnected()
+        {
+            Assert.True(new TestHost().DoContinuityTest());
+            Assert.False(WithEx5Open(new TestHost()).DoContinuityTest());
+            Assert.False(WithEx5Open(new TestHost("EX3", "EX5")).DoContinuityTest());
+            Assert.True(WithEx5Open(new TestHost("EX3", "EX5&SKIP")).DoContinuityTest());
+
+            var error = Assert.Throws<ViperExceptions.ViperException>(() => new TestHost("EX3", "EX5&A2").DoContinuityTest());
+            Assert.Equal(ErrorCodes.NoDriver, (ErrorCodes)error.Code);
+        }
+
+        [Fact]
+        public void EmptySocketFailsOnAnOpenInterposerPin()
+        {
+            var host = new TestHost();
+            var pin = new PinResource("EX17");
+            host.InterposerPinResources.Add(pin);
+            Assert.True(host.DoEmptySocketTest());
+
+            pin.Connected = false;
+            Assert.False(host.DoEmptySocketTest());
+        }
     }
 }

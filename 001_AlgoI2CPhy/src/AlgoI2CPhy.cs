@@ -224,8 +224,8 @@ namespace AlgoI2CPhy
                     }
                 }
             }
-            // The result is always false whatever subset was built, so every call reports failure.
-            return false;
+            // Passes only when every chosen pin passes its continuity check.
+            return pinResourceSubset.All(x => x.ContinuityTest(Dut, Control));
         }
 
         /// <summary>
@@ -234,8 +234,7 @@ namespace AlgoI2CPhy
         /// <returns>true = pass, false = fail</returns>
         public virtual bool DoEmptySocketTest()
         {
-            // Always reports failure; nothing is measured.
-            return false;
+            return InterposerPinResources.All(x => x.ContinuityTest(Dut, Control));
         }
 
         #endregion IDutFpga
