@@ -8,6 +8,13 @@ namespace Tests
     public class FpgaDesignTests
     {
         [Fact]
+        public void BitstreamIsTheEmbeddedResource()
+        {
+            using var bitstream = new AlgoI2CPhy.I2CFpgaDesign().FpgaBitStream;
+            Assert.True(bitstream.Length > 0);
+        }
+
+        [Fact]
         public void InitDutBringsUpTheI2CEngineOnceWithTheHostsControl()
         {
             var host = new TestHost();
