@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
+// Console.SetOut is process-wide, and every TestHost logs through the console.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
-    [Collection("Console")]
     public class ConsoleTests
     {
         private readonly TestHost _host = new TestHost();

@@ -4,7 +4,6 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Console")]
     public class FpgaDesignTests
     {
         [Fact]
