@@ -44,7 +44,9 @@ namespace Tests
             Assert.False(WithEx5Open(new TestHost("EX3", "EX5")).DoContinuityTest());
             Assert.True(WithEx5Open(new TestHost("EX3", "EX5&SKIP")).DoContinuityTest());
 
-            var error = Assert.Throws<ViperExceptions.ViperException>(() => new TestHost("EX3", "EX5&A2").DoContinuityTest());
+            Assert.False(WithEx5Open(new TestHost("EX3", "EX5&A2")).DoContinuityTest());
+
+            var error = Assert.Throws<ViperExceptions.ViperException>(() => new TestHost("EX3", "EX99").DoContinuityTest());
             Assert.Equal(ErrorCodes.NoDriver, (ErrorCodes)error.Code);
         }
 

@@ -198,29 +198,24 @@ namespace AlgoI2CPhy
             else
             {
                 pinResourceSubset = new List<IPinResource>();
-                // Entries whose name has a second '&' part are never added; they are either
-                // skipped with a console note or rejected.
+                // Entries whose second '&' part contains "SKIP" are skipped with a console note;
+                // any other entry names a pin that must exist.
                 foreach (var pin in PinResourceFilter)
                 {
                     var pinInfo = pin.Split('&');
-                    if (pinInfo.Length > 1)
+                    if (pinInfo.Length > 1 && pinInfo[1].Contains("SKIP"))
                     {
-                        if (pinInfo[1].Contains("SKIP"))
-                        {
-                           Console.WriteLine("   Skip pin: '{0}' for continuity test ", pinInfo[0]);
-                        }
-                        else
-                        {
-                            // Any suffix after '&' other than one containing "SKIP" aborts the
-                            // whole test with an exception, even if the pin exists.
-                            throw new ViperExceptions.ViperException((Enum) ErrorCodes.NoDriver, string.Format("Pin '{0}' not found", pin));
-                        }
+                        Console.WriteLine("   Skip pin: '{0}' for continuity test ", pinInfo[0]);
                     }
                     else if (Control.PinResources.Any(x => x.PinName == pinInfo[0]))
                     {
                         // Find returns the first resource with that name; duplicate pin names in
                         // Control.PinResources contribute only one entry.
                         pinResourceSubset.Add(Control.PinResources.Find(x => x.PinName == pinInfo[0]));
+                    }
+                    else
+                    {
+                        throw new ViperExceptions.ViperException((Enum) ErrorCodes.NoDriver, string.Format("Pin '{0}' not found", pin));
                     }
                 }
             }
