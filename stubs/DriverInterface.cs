@@ -2,7 +2,7 @@
 // the host's settings, and the performance contract that algorithms implement.
 using System;
 
-namespace DataIO.Viper.DriverInterface
+namespace AlbeRo.Viper.DriverInterface
 {
     public enum ConfigurationAccess
     {
@@ -21,7 +21,7 @@ namespace DataIO.Viper.DriverInterface
     }
 }
 
-namespace DataIO.Viper.DriverInterface.Driver
+namespace AlbeRo.Viper.DriverInterface.Driver
 {
     public interface IDriverPerformance
     {

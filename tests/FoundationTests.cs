@@ -2,7 +2,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using AlgoFoundation;
-using DataIO.Viper.DriverInterface;
+using AlbeRo.Viper.DriverInterface;
 using Xunit;
 
 namespace Tests

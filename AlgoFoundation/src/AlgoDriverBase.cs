@@ -2,8 +2,8 @@ using System;
 
 using System.Security.Cryptography.X509Certificates;
 
-using DataIO.Viper.DriverInterface;
-using DataIO.Viper.DriverInterface.Driver;
+using AlbeRo.Viper.DriverInterface;
+using AlbeRo.Viper.DriverInterface.Driver;
 
 namespace AlgoFoundation
 {

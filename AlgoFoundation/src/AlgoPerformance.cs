@@ -1,5 +1,5 @@
-using DataIO.Viper.DriverInterface;
-using DataIO.Viper.DriverInterface.Driver;
+using AlbeRo.Viper.DriverInterface;
+using AlbeRo.Viper.DriverInterface.Driver;
 
 namespace AlgoFoundation
 {

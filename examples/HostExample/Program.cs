@@ -4,7 +4,7 @@ using System.Reflection;
 
 using AlgoFoundation;
 using AlgoI2CPhy;
-using DataIO.Viper.DriverInterface;
+using AlbeRo.Viper.DriverInterface;
 using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Viper.Fpga;
 
