@@ -380,7 +380,7 @@ namespace AlgoI2CPhy
             //always disable input verification in retry ctrl register
             _i2CCtrlReg0.WriteBitMask(0, 17, 1);
             // use per page delay for sequentials read start
-            _i2CCtrlReg0.WriteBitMask((uint)(readPageDelay != 0 ? (byte)1 : (byte)0), 5, 1);
+            _i2CCtrlReg0.WriteBitMask((uint)(readPageDelay != 0 ? 1 : 0), 5, 1);
             // enable start delay if it was programmed
             _i2CCtrlReg0.WriteBitMask((uint)(startDelay != 0 ? 1 : 0), 18, 1);
 
@@ -403,8 +403,7 @@ namespace AlgoI2CPhy
             // data must hold at least numberOfPages * pageLength bytes. The product is cast to
             // int, so sizes past int range do not survive.
             _dutData.ReadFromDut(_dut.Id, data, (int)(numberOfPages * pageLength));
-            var status = EndReadData(timeout);
-            return status;
+            return EndReadData(timeout);
         }
 
         public bool BeginReadData(long address, long numberOfPages, long pageLength, uint readPageDelay)
@@ -420,7 +419,7 @@ namespace AlgoI2CPhy
             // always disable input verification in retry ctrl register
             _i2CCtrlReg0.WriteBitMask(0, 17, 1);
             // use per page delay for sequentials read start
-            _i2CCtrlReg0.WriteBitMask((uint)(readPageDelay != 0 ? (byte)1 : (byte)0), 5, 1);
+            _i2CCtrlReg0.WriteBitMask((uint)(readPageDelay != 0 ? 1 : 0), 5, 1);
             // no write-verify during read
             _i2CCtrlReg0.WriteBitMask(0, 6, 1);
             // issue command for sequential read
@@ -444,7 +443,7 @@ namespace AlgoI2CPhy
                 if (sw.ElapsedMilliseconds > errorTimeoutMs)
                 {
                     response.Fail = true;
-                    response.ResponseString = string.Format("DMA read during read timed out");
+                    response.ResponseString = "DMA read during read timed out";
                     return response;
                 }
                 // Sleep(0) only yields the time slice, so the wait stays close to a busy poll
@@ -500,7 +499,7 @@ namespace AlgoI2CPhy
                     break;
 
             }
-            return (_i2CCtrlReg0.Read());
+            return _i2CCtrlReg0.Read();
         }
 
 
@@ -529,7 +528,7 @@ namespace AlgoI2CPhy
             // programming Write only operation
             _i2CCtrlReg0.WriteBitMask(0, 6, 1);
             // use per page delay for sequentials write start
-            _i2CCtrlReg0.WriteBitMask((uint)(progPageDelay != 0 ? (byte)1 : (byte)0), 5, 1);
+            _i2CCtrlReg0.WriteBitMask((uint)(progPageDelay != 0 ? 1 : 0), 5, 1);
             // enable start delay if it was programmed
             _i2CCtrlReg0.WriteBitMask((uint)(startDelay != 0 ? 1 : 0), 18, 1);
 
@@ -720,9 +719,7 @@ namespace AlgoI2CPhy
         public void WriteBufferToLogFile(string startText, byte[] buffer)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(startText);
-            Logger.Info(sb.ToString());
-            sb.Clear();
+            Logger.Info(startText);
             int nums = 0;
             if (buffer != null)
             {
@@ -893,7 +890,7 @@ namespace AlgoI2CPhy
                             // the first FIFO word, plus one. A byte of 0x1F gives 32 bytes and
                             // 0xFF gives 256, so the buffer is sized again here before any byte is
                             // stored.
-                            length = (uint)(word & 0xFF);
+                            length = word & 0xFF;
                             // The added one means a byte of zero still yields a one-byte read. A
                             // length of zero cannot come from this path.
                             length += 1;
